@@ -1,0 +1,9 @@
+namespace RemoteClasses
+{
+    public enum ServerViewModes
+    {
+        Shared,
+        DemonstrationViewAll,
+        DemonstrationDemo
+    }
+}

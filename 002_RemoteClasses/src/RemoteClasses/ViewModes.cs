@@ -1,0 +1,14 @@
+namespace RemoteClasses
+{
+    public enum ViewModes
+    {
+        Normal,
+        Shared,
+        DemonstrationViewAll,
+        DemonstrationViewOne,
+        DemonstrationDemo,
+        DemonstrationWatching,
+        DemonstrationWatched
+
+    }
+}
