@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
 using System.Windows.Ink;
 using System.Windows.Input;
 using RemoteClasses;
@@ -32,6 +34,7 @@ namespace Tests
             Assert.Equal(new List<int> { alice, bob }, server.GetClientIDs());
             Assert.Equal("bob", server.GetClientName(bob));
             Assert.Null(server.GetClientName(99));
+            Assert.Null(server.InitializeLifetimeService());
         }
 
         [Fact]
@@ -76,6 +79,12 @@ namespace Tests
             Assert.Single(server.GetLayer(alice));
             Assert.Equal(new List<StrokeInfo> { first, second }, added);
             Assert.Null(server.AddStroke(99, NewStroke()));
+
+            server = new Server();
+            int[] ids = new int[200];
+            Parallel.For(0, ids.Length, i => ids[i] = server.AddStroke(server.Login("user" + i), NewStroke()).Id);
+            Assert.Equal(ids.Length, ids.Distinct().Count());
+            Assert.Equal(ids.Length, server.NumClients);
         }
 
         [Fact]

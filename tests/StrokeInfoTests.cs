@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Runtime.Serialization;
@@ -82,6 +83,7 @@ namespace Tests
             stream.Position = 0;
 
             StrokeInfoCollection loaded = new StrokeInfoCollection();
+            loaded.Add(1, ServerTests.NewStroke());
             loaded.Deserialize(stream);
 
             StrokeInfo read = loaded.StrokeInfoTable[2][5];
@@ -92,6 +94,11 @@ namespace Tests
 
             stream = new MemoryStream();
             new BinaryFormatter().Serialize(stream, new ArrayList());
+            stream.Position = 0;
+            Assert.Throws<SerializationException>(() => new StrokeInfoCollection().Deserialize(stream));
+
+            stream = new MemoryStream();
+            new BinaryFormatter().Serialize(stream, new List<string> { "board" });
             stream.Position = 0;
             Assert.Throws<SerializationException>(() => new StrokeInfoCollection().Deserialize(stream));
         }

@@ -105,8 +105,10 @@ namespace LemonServer
             {
                 events.RoutedLogin -= LoginHandler;
                 events.RoutedLogout -= LogoutHandler;
+                events.RoutedViewModeChanged -= new RemoteClasses.Events.RoutedViewModeChangedHandler(ViewModeChanged);
                 server.LoginMessage -= new RemoteClasses.Server.TextHandler(events.LoginHandler);
                 server.LogoutMessage -= new RemoteClasses.Server.TextHandler(events.LogoutHandler);
+                server.ViewModeChangedMessage -= new RemoteClasses.Server.ViewModeChangedHandler(events.ViewModeChangedHandler);
             }
             catch (Exception)
             {

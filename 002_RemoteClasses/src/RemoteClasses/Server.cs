@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Diagnostics;
+using System.Threading;
 
 namespace RemoteClasses
 {
@@ -22,7 +24,7 @@ namespace RemoteClasses
         public event ViewModeChangedHandler ViewModeChangedMessage;
         public event BackgroundChangedHandler BackgroundChangedMessage;
 
-        private Dictionary<int, Client> clients = new Dictionary<int, Client>();
+        private ConcurrentDictionary<int, Client> clients = new ConcurrentDictionary<int, Client>();
         private int nextClientID = 1;
         private int nextID = 0;
         private int activeClients = 0;
@@ -53,6 +55,12 @@ namespace RemoteClasses
         {
         }
 
+        //the published singleton lives as long as the server, not for a default lease
+        public override object InitializeLifetimeService()
+        {
+            return null;
+        }
+
         public bool Ping()
         {
             return true;
@@ -65,10 +73,13 @@ namespace RemoteClasses
 
         public int Login(string name)
         {
-            ++activeClients;
             foreach (Client c in clients.Values){
                 if (c.Name == name)
                 {
+                    if (!c.Active)
+                    {
+                        Interlocked.Increment(ref activeClients);
+                    }
                     c.Active = true;
                     if (LoginMessage != null)
                     {
@@ -77,8 +88,9 @@ namespace RemoteClasses
                     return c.ID;
                 }
             }
-            Client cli = new Client(nextClientID++, name);
-            clients.Add(cli.ID, cli);            
+            Interlocked.Increment(ref activeClients);
+            Client cli = new Client(Interlocked.Increment(ref nextClientID) - 1, name);
+            clients.TryAdd(cli.ID, cli);            
             if (LoginMessage != null)
             {
                 LoginMessage(cli.ID);
@@ -110,7 +122,7 @@ namespace RemoteClasses
                 else
                 {
                     clients[id].Active = false;
-                    --activeClients;
+                    Interlocked.Decrement(ref activeClients);
                 }
                 Trace.WriteLine("NUM CLIENTS: " + clients.Count + " " + activeClients);
             }
@@ -139,7 +151,7 @@ namespace RemoteClasses
                 {
                     return null;
                 }
-                strokeData.Id = nextID++;
+                strokeData.Id = Interlocked.Increment(ref nextID) - 1;
                 strokeData.ClientID = clientId;
 
                 Trace.WriteLine("Add stroke: " + clientId + " " + strokeData.Id );
@@ -190,7 +202,7 @@ namespace RemoteClasses
                 System.Diagnostics.Trace.WriteLine("Server erase stroke: " + clientId + " " + strokeID);
                 StrokeInfo si = clients[clientId].Layer[strokeID];
 
-                result = si.Clone(nextID++);
+                result = si.Clone(Interlocked.Increment(ref nextID) - 1);
                 result.Erased = true;
                 clients[clientId].AddStroke(result);
 

@@ -150,6 +150,8 @@ namespace SDI
                 formatter.Binder = new StrokeInfoBinder();
 
                 strokeInfoTable = (Dictionary<int, Dictionary<int, StrokeInfo>>)formatter.Deserialize(stream);
+                strokes.Clear();
+                strokeInfos.Clear();
 
                 foreach (var dict in strokeInfoTable.Values)
                 {
@@ -183,12 +185,21 @@ namespace SDI
                 }
 
                 if (assemblyName != null && assemblyName.StartsWith("mscorlib", StringComparison.Ordinal)
-                    && typeName != null && typeName.StartsWith("System.Collections.Generic.", StringComparison.Ordinal))
+                    && typeName != null && typeName.StartsWith("System.Collections.Generic.", StringComparison.Ordinal)
+                    && Type.GetType(typeName + ", " + assemblyName, false)?.GetGenericArguments().All(IsTableType) == true)
                 {
                     return null;
                 }
 
                 throw new SerializationException("Type not allowed: " + typeName);
+            }
+
+            // A generic collection's type arguments must be the table's own types too.
+            private static bool IsTableType(Type type)
+            {
+                return type == typeof(int) || type == typeof(StrokeInfo)
+                    || (type.Assembly == typeof(object).Assembly && type.Namespace == "System.Collections.Generic"
+                        && type.GetGenericArguments().All(IsTableType));
             }
         }
     }
