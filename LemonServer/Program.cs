@@ -23,7 +23,7 @@ namespace LemonServer
             IDictionary channelProperties = new Hashtable();
             channelProperties["name"] = "Tablet_Server";
             channelProperties["priority"] = "100";
-            channelProperties["port"] = "9997";
+            channelProperties["port"] = port.ToString();
 
             BinaryServerFormatterSinkProvider serverProv = new BinaryServerFormatterSinkProvider();
             serverProv.TypeFilterLevel = TypeFilterLevel.Full;
